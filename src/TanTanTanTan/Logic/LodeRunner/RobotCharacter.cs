@@ -1,0 +1,57 @@
+using System;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework;
+
+namespace Ma.Game.Action.Logic.LodeRunner
+{
+    /// <summary>
+    /// それとなく敵の表示
+    /// パターン変更のロジックに問題あり
+    /// </summary>
+    public class RobotCharacter : SpriteCharacter
+    {
+        private static int CHARACTER_WIDTH = 32;
+        private static int CHARACTER_HEIGHT = 32;
+
+        public RobotCharacter(int x, int y, IActionAlgorithm algo, Texture2D srcTexture)
+            : base(x, y, algo, srcTexture)
+        {
+            this._rect.Y = 0;
+            this._rect.Width = CHARACTER_WIDTH;
+            this._rect.Height = CHARACTER_HEIGHT;
+            this.ChrNo = 0;
+        }
+
+        /// <summary>
+        /// キャラクターパターンを設定する。
+        /// </summary>
+        public override int ChrNo
+        {
+            set {
+                // ブロック塗りつぶしの番号変更
+                base.ChrNo = value;
+                this._rect.X = this._graphicPatternNo * CHARACTER_WIDTH;
+            }
+            get { return base.ChrNo; }
+        }
+
+        public double GetEscapingCounter()
+        {
+            return ((LodeRunnerRobotAlgorithm)this._algorithm).EscapingCounter;
+        }
+
+        public bool HasGold
+        {
+            get { return((LodeRunnerRobotAlgorithm)this._algorithm).HasGold; }
+        }
+
+        /// <summary>
+        /// 移動速度を下げる
+        /// </summary>
+        public void DownSpeed()
+        {
+            ((LodeRunnerRobotAlgorithm)this._algorithm).DownSpeed();
+        }
+
+    }
+}
