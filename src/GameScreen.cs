@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -178,13 +177,13 @@ namespace Ma.Game.LR
             XmlNode n;
             try
             {
-                xd.Load(@".\stagemap.xml");
+                xd.Load(@"stagemap.xml");
                 n = xd.SelectSingleNode(string.Format("maGame/staticData/stageMaps/map[@stage='{0}']", stageNo));
             }
             catch (Exception e)
             {
-                File.WriteAllText(@".\ErrorLog.txt", "*** TanTanTanTan Error ***\r\nUnable to load stage map.\r\n\r\n" + e.ToString());
-                Process.Start("notepad", @".\ErrorLog.txt");
+                File.WriteAllText(@"ErrorLog.txt", "*** TanTanTanTan Error ***\r\nUnable to load stage map.\r\n\r\n" + e.ToString());
+                Process.Start("notepad", @"ErrorLog.txt");
                 n = null;
             }
 

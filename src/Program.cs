@@ -21,8 +21,8 @@ namespace Ma.Game.LR
             }
             catch (Exception e)
             {
-                File.WriteAllText(@".\ErrorLog.txt", "*** TanTanTanTan Error ***\r\nUnable to run game.\r\n\r\n'.NET Framework 4' or 'XNA Framework 4.0' may not be installed.\r\n\r\n" + e.ToString());
-                Process.Start("notepad", @".\ErrorLog.txt");
+                File.WriteAllText(@"ErrorLog.txt", "*** TanTanTanTan Error ***\r\nUnable to run game.\r\n\r\n'.NET Framework 4' or 'XNA Framework 4.0' may not be installed.\r\n\r\n" + e.ToString());
+                Process.Start("notepad", @"ErrorLog.txt");
             }
         }
     }

@@ -18,7 +18,7 @@ namespace Ma.Game.LR
         private bool _isSelectingStage;
         private int _waitCounter;
 
-        public GameoverScreen(Game game) : base(game)
+        public GameoverScreen(Microsoft.Xna.Framework.Game game) : base(game)
         {
             _gameoverTexture = Game.Content.Load<Texture2D>(Path.Combine("default", "Background", "Gameover"));
 

@@ -41,7 +41,7 @@ namespace Ma.Game.LR
 
         protected bool _prevEscapeUpped;
 
-        public TitleScreen(Game game)
+        public TitleScreen(Microsoft.Xna.Framework.Game game)
             : base(game)
         {
             _titleBackTexture = Game.Content.Load<Texture2D>(Path.Combine("default", "Background", "Title_Back"));
