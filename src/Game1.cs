@@ -133,8 +133,6 @@ namespace Ma.Game.LR
         /// </summary>
         private void UpdateTitle()
         {
-            DisplayMode[] modes = GraphicsAdapter.DefaultAdapter.SupportedDisplayModes.ToArray();
-
             switch (_titleScreen.Selected)
             {
                 case TitleScreen.SelectedItem.Start:
@@ -145,10 +143,10 @@ namespace Ma.Game.LR
                     Exit();
                     break;
                 case TitleScreen.SelectedItem.ScreenModeNext:
-                    ChangeDisplayMode(modes, (_displayModeIndex + 1) % modes.Length);
+                    ChangeDisplayMode(1);
                     break;
                 case TitleScreen.SelectedItem.ScreenModePrev:
-                    ChangeDisplayMode(modes, (_displayModeIndex + modes.Length - 1) % modes.Length);
+                    ChangeDisplayMode(-1);
                     break;
                 case TitleScreen.SelectedItem.ScreenModeFullScreen:
                     _graphics.IsFullScreen = true;
@@ -163,15 +161,15 @@ namespace Ma.Game.LR
         }   // UpdateTitle
 
         /// <summary>
-        /// 指定した番号の表示モードの大きさをバックバッファの大きさにします。
+        /// グラフィックアダプタの次（または前）の表示モードの大きさをバックバッファの大きさにします。
         /// </summary>
-        /// <param name="modes">グラフィックアダプタの表示モード</param>
-        /// <param name="index">表示モードの番号</param>
-        private void ChangeDisplayMode(DisplayMode[] modes, int index)
+        /// <param name="step">1 なら次、-1 なら前の表示モード</param>
+        private void ChangeDisplayMode(int step)
         {
-            _displayModeIndex = index;
-            _graphics.PreferredBackBufferWidth = modes[index].Width;
-            _graphics.PreferredBackBufferHeight = modes[index].Height;
+            DisplayMode[] modes = GraphicsAdapter.DefaultAdapter.SupportedDisplayModes.ToArray();
+            _displayModeIndex = (_displayModeIndex + step + modes.Length) % modes.Length;
+            _graphics.PreferredBackBufferWidth = modes[_displayModeIndex].Width;
+            _graphics.PreferredBackBufferHeight = modes[_displayModeIndex].Height;
             _graphics.ApplyChanges();
         }   // ChangeDisplayMode
 
