@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
@@ -20,8 +19,6 @@ namespace Ma.Game.LR.Tests
 
         /// <summary>タイトル画面以外も描画するか（描画はソフトウェア描画で遅いため通常は省く）</summary>
         public bool DrawAll;
-
-        private readonly Stopwatch _clock = Stopwatch.StartNew();
 
         public Play()
         {
@@ -65,10 +62,10 @@ namespace Ma.Game.LR.Tests
             return condition();
         }
 
-        /// <summary>タイトルの演出（3.8 秒）が終わるまで進めます。</summary>
+        /// <summary>タイトルの演出が終わり、キーが離されたフレームをタイトル画面が見るまで（キーを受け付けるまで）進めます。</summary>
         public void PastTitleVideo()
         {
-            Until(() => 4000 < _clock.ElapsedMilliseconds, int.MaxValue);
+            Until(() => GameFixture.Field<bool>(Screen<TitleScreen>(), "_prevEscapeUpped"), int.MaxValue);
         }
 
         public static void Hold(Keys key) => Keys.Add(key);
