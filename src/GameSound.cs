@@ -75,8 +75,9 @@ namespace Ma.Game.LR {
 
         public static void PlaySoundEffect(string seName, bool mustStop)
         {
-            if (mustStop && _soundEffectInstance == null)
+            if (mustStop)
             {
+                StopSoundEffect();
                 _soundEffectInstance = _soundEffects[seName].CreateInstance();
                 _soundEffectInstance.Volume = _soundVolume;
                 _soundEffectInstance.Pitch = 0.0f;
@@ -91,9 +92,12 @@ namespace Ma.Game.LR {
 
         public static void StopSoundEffect()
         {
-            _soundEffectInstance.Stop();
-            _soundEffectInstance.Dispose();
-            _soundEffectInstance = null;
+            if (_soundEffectInstance != null)
+            {
+                _soundEffectInstance.Stop();
+                _soundEffectInstance.Dispose();
+                _soundEffectInstance = null;
+            }
         }   // StopSoundEffect
     }
 }

@@ -94,6 +94,22 @@ namespace Ma.Game.LR.Tests
         }
 
         [Fact]
+        public void EscOnTheLastFrameOfStartingStageGoesBackToTitle()
+        {
+            using var play = new Play();
+            play.PastTitleVideo();
+            play.Press(Keys.Space);
+            var starting = play.Screen<StartingStageScreen>();
+
+            // 待ち時間の終わるフレームで Esc: 効果音の停止が 2 度呼ばれる
+            Assert.True(play.Until(() => 225 == GameFixture.Field<int>(starting, "_waitCounter")));
+            Play.Hold(Keys.Escape);
+            play.Frames(2);
+            Play.Release(Keys.Escape);
+            Assert.True(play.Shows<TitleScreen>());
+        }
+
+        [Fact]
         public void ClearShowsClearScreenThenNextStage()
         {
             using var play = new Play();

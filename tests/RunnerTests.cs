@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework.Input;
+using Ma.Game.Action.Logic;
 using Ma.Game.Action.Logic.LodeRunner;
 using Xunit;
 
@@ -53,6 +54,20 @@ namespace Ma.Game.LR.Tests
             Move(runner, Keys.Left, 16);
             Move(runner, Keys.Up, 8);
             Assert.Equal((0.0, 0.0), (runner.Position.X, runner.Position.Y));
+        }
+
+        [Fact]
+        public void RunnerOffTheGridBesideALadderFirstAlignsVertically()
+        {
+            // 横も縦もずれた位置で左を押すと、GoLeft と GoUp（GoDown）が互いを呼び合っていた
+            var runner = new Rows("9000", "0300", "0300", "2222").Runner();
+            runner.Position = new SpritePosition<double>(1.25, 1.125);
+            Move(runner, Keys.Left, 1);
+            Assert.Equal((1.25, 1.0), (runner.Position.X, runner.Position.Y));
+
+            runner.Position = new SpritePosition<double>(1.25, 1.625);
+            Move(runner, Keys.Left, 1);
+            Assert.Equal((1.25, 1.75), (runner.Position.X, runner.Position.Y));
         }
 
         [Fact]

@@ -391,7 +391,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
                     currentPosition.X -= _speed;
 
                     // 棒にぶら下がっていたら棒にぶら下がっている顔にする
-                    if (Block.Bar == _map[(int)Math.Ceiling(currentPosition.X), (int)currentPosition.Y])
+                    if (Block.Bar == _map[(int)Math.Floor(currentPosition.X), (int)currentPosition.Y])
                     {
                         newChrNo = (oldChrNo + 1) % 4 + 16;
                     }
@@ -423,8 +423,9 @@ namespace Ma.Game.Action.Logic.LodeRunner
             bool aIsCanGo;
             int newChrNo = oldChrNo;
 
-            // 右にずれている場合を考慮
-            if (0 < currentPosition.X - Math.Truncate(currentPosition.X))
+            // 右にずれている場合を考慮（縦もずれている時は縦に揃える）
+            if (0 < currentPosition.X - Math.Truncate(currentPosition.X)
+                && currentPosition.Y == Math.Truncate(currentPosition.Y))
             {
                 if (Math.Floor(currentPosition.X) < Math.Round(currentPosition.X))
                 {
@@ -480,8 +481,9 @@ namespace Ma.Game.Action.Logic.LodeRunner
             bool aIsCanGo;
             int newChrNo = oldChrNo;
 
-            // 右にずれている場合を考慮
-            if (0 < currentPosition.X - Math.Truncate(currentPosition.X))
+            // 右にずれている場合を考慮（縦もずれている時は縦に揃える）
+            if (0 < currentPosition.X - Math.Truncate(currentPosition.X)
+                && currentPosition.Y == Math.Truncate(currentPosition.Y))
             {
                 if (Math.Floor(currentPosition.X) < Math.Round(currentPosition.X))
                 {

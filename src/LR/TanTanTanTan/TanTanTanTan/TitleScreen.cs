@@ -147,7 +147,10 @@ namespace Ma.Game.LR
                 else
                 {
                     _invalidKeyPressCounter--;
-                    Selected = SelectedItem.Unselected;
+                    if (SelectedItem.Start != Selected && SelectedItem.End != Selected)
+                    {
+                        Selected = SelectedItem.Unselected;
+                    }
                 }
             }
         }
