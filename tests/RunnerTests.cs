@@ -59,7 +59,7 @@ namespace Ma.Game.LR.Tests
         [Fact]
         public void RunnerOffTheGridBesideALadderFirstAlignsVertically()
         {
-            // 横も縦もずれた位置で左を押すと、GoLeft と GoUp（GoDown）が互いを呼び合っていた
+            // 横も縦もずれた位置で左を押すと、まず縦に揃える（GoLeft と GoUp・GoDown が呼び合わない）
             var runner = new Rows("9000", "0300", "0300", "2222").Runner();
             runner.Position = new SpritePosition<double>(1.25, 1.125);
             Move(runner, Keys.Left, 1);
