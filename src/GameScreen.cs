@@ -221,29 +221,26 @@ namespace Ma.Game.LR
                 }
             }
 
-            // マップデータの前後の \n を取り除いておく
-            string m1 = mstr.Trim();
-
-            // \n で配列化
-            string[] a = m1.Split('\n');
-            int y0, y1;
-            int x0, x1;
-            y1 = a.Length;
-            for (y0 = 0; y0 < y1; y0++)
+            // マップデータの前後の \n を取り除いて、\n で配列化
+            string[] rows = mstr.Trim().Split('\n');
+            int y, sizeY;
+            int x, sizeX;
+            sizeY = rows.Length;
+            for (y = 0; y < sizeY; y++)
             {
                 // 改行コードを取り除いて１文字づつ配列化したそれぞれを処理する
-                string r = a[y0].Trim();
-                x1 = r.Length;
+                string row = rows[y].Trim();
+                sizeX = row.Length;
 
                 if (_stageMap == null)
-                    _stageMap = new BlockMap<Block>(x1, y1);
+                    _stageMap = new BlockMap<Block>(sizeX, sizeY);
 
-                for (x0 = 0; x0 < x1; x0++)
+                for (x = 0; x < sizeX; x++)
                 {
                     int i = 0;
-                    string s = r.Substring(x0, 1);
+                    string s = row.Substring(x, 1);
 
-                            _stageMap.SetItem(x0, y0, Block.Blank);
+                            _stageMap.SetItem(x, y, Block.Blank);
                             if (char.IsNumber(s, 0))
                             {
                                 int.TryParse(s, out i);
@@ -253,19 +250,19 @@ namespace Ma.Game.LR
                                 switch (s)
                                 {
                                     case "X":
-                                        _stageMap.SetItem(x0, y0, Block.AllBricDigger);
+                                        _stageMap.SetItem(x, y, Block.AllBricDigger);
                                         i = 0;
                                         break;
                                     case "=":
-                                        _stageMap.SetItem(x0, y0, Block.RunnerRunningSpeedUp);
+                                        _stageMap.SetItem(x, y, Block.RunnerRunningSpeedUp);
                                         i = 0;
                                         break;
                                     case ":":
-                                        _stageMap.SetItem(x0, y0, Block.RunnerDigSpeedUp);
+                                        _stageMap.SetItem(x, y, Block.RunnerDigSpeedUp);
                                         i = 0;
                                         break;
                                     case "@":
-                                        _stageMap.SetItem(x0, y0, Block.RobotSpeedDown);
+                                        _stageMap.SetItem(x, y, Block.RobotSpeedDown);
                                         i = 0;
                                         break;
                                     default:
@@ -274,27 +271,27 @@ namespace Ma.Game.LR
                                 }
                             }
                             
-                    _stageMap[x0, y0] = (Block)i;
+                    _stageMap[x, y] = (Block)i;
 
-                    if (Block.Runner == _stageMap[x0, y0])
+                    if (Block.Runner == _stageMap[x, y])
                     {
                         if (_runner == null)
                         {
                             _runner = new RunnerCharacter(0, 0, new RunnerAlgorithm(_stageMap),  Game.Content.Load<Texture2D>(Path.Combine(ContentsRoot, "Sprites", "Runner")));
-                            _runner.Position.X = x0;
-                            _runner.Position.Y = y0;
+                            _runner.Position.X = x;
+                            _runner.Position.Y = y;
                         }
-                        _stageMap[x0, y0] = Block.Blank;
+                        _stageMap[x, y] = Block.Blank;
                     }
-                    else if (Block.Robot == _stageMap[x0, y0])
+                    else if (Block.Robot == _stageMap[x, y])
                     {
-                        LodeRunnerRobotAlgorithm algo2 = new LodeRunnerRobotAlgorithm(_stageMap);
+                        LodeRunnerRobotAlgorithm robotAlgorithm = new LodeRunnerRobotAlgorithm(_stageMap);
 
-                        algo2.SetSpeed(0.0625);
+                        robotAlgorithm.SetSpeed(0.0625);
 
-                        _robots.Add(new RobotCharacter(x0, y0, algo2, Game.Content.Load<Texture2D>(Path.Combine(ContentsRoot, "Sprites", "Robot"))));
+                        _robots.Add(new RobotCharacter(x, y, robotAlgorithm, Game.Content.Load<Texture2D>(Path.Combine(ContentsRoot, "Sprites", "Robot"))));
                         
-                        _stageMap[x0, y0] = Block.Blank;
+                        _stageMap[x, y] = Block.Blank;
                     }
                 }
             }
@@ -426,26 +423,26 @@ namespace Ma.Game.LR
             }
 
             // ランナーの位置にブロックがあるかを判定する
-            bool blocks = false;
-            int x2 = (int)Math.Round(_runner.Position.X), y2 = (int)Math.Round(_runner.Position.Y);
-            b = _stageMap[x2, y2];
-            _stageMap.RestoreBlock(x2, y2);
-            blocks = Block.Bric == _stageMap[x2, y2];
-            blocks |= x2 < 0 || _stageMap.XLength <= x2 || y2 >= _stageMap.YLength;
-            _stageMap[x2, y2] = b;
+            bool isInBlock = false;
+            int runnerX = (int)Math.Round(_runner.Position.X), runnerY = (int)Math.Round(_runner.Position.Y);
+            b = _stageMap[runnerX, runnerY];
+            _stageMap.RestoreBlock(runnerX, runnerY);
+            isInBlock = Block.Bric == _stageMap[runnerX, runnerY];
+            isInBlock |= runnerX < 0 || _stageMap.XLength <= runnerX || runnerY >= _stageMap.YLength;
+            _stageMap[runnerX, runnerY] = b;
 
-            if (robotIsIn || blocks)
+            if (robotIsIn || isInBlock)
             {
                 GameSound.StopBgm();
 
                 GameSound.PlaySoundEffect("Out");
                 _isOut = true;
 
-                _stageMap.RestoreBlock(x2, y2);
+                _stageMap.RestoreBlock(runnerX, runnerY);
             }
 
             // ゴールしたら次ステージなのでフラグを立てておく
-            if (y2 < 0 && ((RunnerCharacter)_runner).IsEscapingStarted)
+            if (runnerY < 0 && ((RunnerCharacter)_runner).IsEscapingStarted)
             {
                 Status = PlayStatus.Clear;
             }
@@ -529,8 +526,8 @@ namespace Ma.Game.LR
             //// ステージマップを描く
             try
             {
-                Block b, ib;
-                int iN;
+                Block b, item;
+                int itemNo;
                 for (int y = 0; y < _stageMap.YLength; y++)
                 {
                     for (int x = 0; x < _stageMap.XLength; x++)
@@ -556,11 +553,11 @@ namespace Ma.Game.LR
                         
                         gameSpriteBatch.Draw(_blocksTexture, rect, bRecs[(int)b], Color.White, 0, _origin, SpriteEffects.None, 0);
 
-                        ib = _stageMap.GetItem(x, y);
+                        item = _stageMap.GetItem(x, y);
                         
-                        iN = (int)(ib - 1000);
-                        if (0 <= iN)
-                        gameSpriteBatch.Draw(_itemsTexture, rect, itemRecs[iN], Color.White, 0, _origin, SpriteEffects.None, 0);
+                        itemNo = (int)(item - 1000);
+                        if (0 <= itemNo)
+                        gameSpriteBatch.Draw(_itemsTexture, rect, itemRecs[itemNo], Color.White, 0, _origin, SpriteEffects.None, 0);
                     }
                 }
 
@@ -570,7 +567,7 @@ namespace Ma.Game.LR
             }
 
             // 溶解アニメーションブロック表示
-            Rectangle rect1 = new Rectangle(0, 0, 32, 32);
+            Rectangle frameRect = new Rectangle(0, 0, 32, 32);
 
             // ブロック溶解アニメーション
             {
@@ -579,12 +576,12 @@ namespace Ma.Game.LR
                 {
                     if (info.MeltingCounter < 1.0)
                     {
-                        rect1.X = (int)(info.MeltingCounter * 16) * 32;
+                        frameRect.X = (int)(info.MeltingCounter * 16) * 32;
 
                         rect.X = (int)(info.X * 32 * 1.0d);
                         rect.Y = (int)(info.Y * 32 * 1.0d);
 
-                        gameSpriteBatch.Draw(_blockMeltingTexture, rect, rect1, Color.White, 0, _origin, SpriteEffects.None, 0);
+                        gameSpriteBatch.Draw(_blockMeltingTexture, rect, frameRect, Color.White, 0, _origin, SpriteEffects.None, 0);
                     }
                 }
             }
@@ -646,12 +643,12 @@ namespace Ma.Game.LR
                 {
                     if (RESTORING_TRANSIENT_START < info.RestoringCounter)
                     {
-                        rect1.X = (int)((info.RestoringCounter - RESTORING_TRANSIENT_START) * (1.0/(1.0 - RESTORING_TRANSIENT_START)) * 16) * 32;
+                        frameRect.X = (int)((info.RestoringCounter - RESTORING_TRANSIENT_START) * (1.0/(1.0 - RESTORING_TRANSIENT_START)) * 16) * 32;
 
                         rect.X = (int)(info.X * 32 * 1.0d);
                         rect.Y = (int)(info.Y * 32 * 1.0d);
 
-                        gameSpriteBatch.Draw(_blockRestoringTexture, rect, rect1, Color.White, 0, _origin, SpriteEffects.None, 0);
+                        gameSpriteBatch.Draw(_blockRestoringTexture, rect, frameRect, Color.White, 0, _origin, SpriteEffects.None, 0);
                     }
                 }
 

@@ -53,9 +53,9 @@ namespace Ma.Game.Action.Logic
         /// </summary>
         public void Move()
         {
-            bool blankArrivalTiming = false;
+            bool fromJustPosition = false;
 
-            bool pieceArrivalTiming = false;
+            bool toJustPosition = false;
 
             SpritePosition<Double> arrivedPosition = null;
 
@@ -63,7 +63,7 @@ namespace Ma.Game.Action.Logic
             Double checkY = Math.Truncate(_position.Y);
             if (_position.Y == checkY && _position.X == checkX)
             {
-                blankArrivalTiming = true;
+                fromJustPosition = true;
                 arrivedPosition = new SpritePosition<double>(_position.X, _position.Y );
             }
 
@@ -73,11 +73,11 @@ namespace Ma.Game.Action.Logic
             checkY = Math.Truncate(_position.Y);
             if (_position.Y == checkY && _position.X == checkX)
             {
-                pieceArrivalTiming = true;
+                toJustPosition = true;
                 arrivedPosition = new SpritePosition<double>(_position.X, _position.Y);
             }
 
-            _algorithm.DoActionEvents(_position, blankArrivalTiming, pieceArrivalTiming, arrivedPosition);
+            _algorithm.DoActionEvents(_position, fromJustPosition, toJustPosition, arrivedPosition);
         }
 
         /// <summary>

@@ -301,7 +301,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
 		protected int MeltLeft(SpritePosition<double> currentPosition, int oldChrNo)
 		{
 			int chrNo = oldChrNo;
-			Block missJudgement;
+			Block blockToMelt;
 			Block meltedBlockOn;
 			Block nowBlock;
 			double xSurplus = currentPosition.X - (Math.Truncate(currentPosition.X));
@@ -319,18 +319,18 @@ namespace Ma.Game.Action.Logic.LodeRunner
 				//go down.
 				if (0.5 <= ySurplus)
 				{
-					missJudgement = _map[(int)currentPosition.X - 1, (int)currentPosition.Y + 2];
+					blockToMelt = _map[(int)currentPosition.X - 1, (int)currentPosition.Y + 2];
 					meltedBlockOn = _map[(int)currentPosition.X - 1, (int)currentPosition.Y + 1];
-					if (CanMelt(meltedBlockOn, missJudgement))
+					if (CanMelt(meltedBlockOn, blockToMelt))
 					{
 						chrNo = GoDown(currentPosition, oldChrNo);
 					}
 					return chrNo;
 				}
 				//go up.
-				missJudgement = _map[(int)currentPosition.X - 1, (int)currentPosition.Y + 1];
+				blockToMelt = _map[(int)currentPosition.X - 1, (int)currentPosition.Y + 1];
 				meltedBlockOn = _map[(int)currentPosition.X - 1, (int)currentPosition.Y];
-				if (CanMelt(meltedBlockOn, missJudgement))
+				if (CanMelt(meltedBlockOn, blockToMelt))
 				{
 					chrNo = GoUp(currentPosition, oldChrNo);
 				}
@@ -341,17 +341,17 @@ namespace Ma.Game.Action.Logic.LodeRunner
 				//left or right.
 				if (0.5 <= xSurplus)
 				{
-					missJudgement = _map[(int)currentPosition.X, (int)currentPosition.Y + 1];
+					blockToMelt = _map[(int)currentPosition.X, (int)currentPosition.Y + 1];
 					meltedBlockOn = _map[(int)currentPosition.X, (int)currentPosition.Y];
-					if (CanMelt(meltedBlockOn, missJudgement))
+					if (CanMelt(meltedBlockOn, blockToMelt))
 					{
 						chrNo = GoRight(currentPosition, oldChrNo);
 					}
 					return chrNo;
 				}
-				missJudgement = _map[(int)currentPosition.X - 1, (int)currentPosition.Y + 1];
+				blockToMelt = _map[(int)currentPosition.X - 1, (int)currentPosition.Y + 1];
 				meltedBlockOn = _map[(int)currentPosition.X - 1, (int)currentPosition.Y];
-				if (CanMelt(meltedBlockOn, missJudgement))
+				if (CanMelt(meltedBlockOn, blockToMelt))
 				{
 					chrNo = GoLeft(currentPosition, oldChrNo);
 				}
@@ -359,10 +359,10 @@ namespace Ma.Game.Action.Logic.LodeRunner
 			}
 
 			//melt.
-			missJudgement = _map[(int)currentPosition.X - 1, (int)currentPosition.Y + 1];
+			blockToMelt = _map[(int)currentPosition.X - 1, (int)currentPosition.Y + 1];
 			meltedBlockOn = _map[(int)currentPosition.X - 1, (int)currentPosition.Y];
 			nowBlock = _map[(int)currentPosition.X, (int)currentPosition.Y];
-			if (CanMelt(meltedBlockOn, missJudgement))
+			if (CanMelt(meltedBlockOn, blockToMelt))
 			{
 				//register melting block collection.
 				_isMeltingBlock = true;
@@ -398,7 +398,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
 		protected int MeltRight(SpritePosition<double> currentPosition, int oldChrNo)
 		{
 			int chrNo = oldChrNo;
-			Block missJudgement;
+			Block blockToMelt;
 			Block meltedBlockOn;
 			Block nowBlock;
 			double xSurplus = currentPosition.X - (Math.Truncate(currentPosition.X));
@@ -416,18 +416,18 @@ namespace Ma.Game.Action.Logic.LodeRunner
 				//goi down.
 				if (0.5 <= ySurplus)
 				{
-					missJudgement = _map[(int)currentPosition.X + 1, (int)currentPosition.Y + 2];
+					blockToMelt = _map[(int)currentPosition.X + 1, (int)currentPosition.Y + 2];
 					meltedBlockOn = _map[(int)currentPosition.X + 1, (int)currentPosition.Y + 1];
-					if (CanMelt(meltedBlockOn, missJudgement))
+					if (CanMelt(meltedBlockOn, blockToMelt))
 					{
 						chrNo = GoDown(currentPosition, oldChrNo);
 					}
 					return chrNo;
 				}
 				//go up.
-				missJudgement = _map[(int)currentPosition.X + 1, (int)currentPosition.Y + 1];
+				blockToMelt = _map[(int)currentPosition.X + 1, (int)currentPosition.Y + 1];
 				meltedBlockOn = _map[(int)currentPosition.X + 1, (int)currentPosition.Y];
-				if (CanMelt(meltedBlockOn, missJudgement))
+				if (CanMelt(meltedBlockOn, blockToMelt))
 				{
 					chrNo = GoUp(currentPosition, oldChrNo);
 				}
@@ -438,17 +438,17 @@ namespace Ma.Game.Action.Logic.LodeRunner
 				//left or right.
 				if (0.5 <= xSurplus)
 				{
-					missJudgement = _map[(int)currentPosition.X + 2, (int)currentPosition.Y + 1];
+					blockToMelt = _map[(int)currentPosition.X + 2, (int)currentPosition.Y + 1];
 					meltedBlockOn = _map[(int)currentPosition.X + 2, (int)currentPosition.Y];
-					if (CanMelt(meltedBlockOn, missJudgement))
+					if (CanMelt(meltedBlockOn, blockToMelt))
 					{
 						chrNo = GoRight(currentPosition, oldChrNo);
 					}
 					return chrNo;
 				}
-				missJudgement = _map[(int)currentPosition.X + 1, (int)currentPosition.Y + 1];
+				blockToMelt = _map[(int)currentPosition.X + 1, (int)currentPosition.Y + 1];
 				meltedBlockOn = _map[(int)currentPosition.X + 1, (int)currentPosition.Y];
-				if (CanMelt(meltedBlockOn, missJudgement))
+				if (CanMelt(meltedBlockOn, blockToMelt))
 				{
 					chrNo = GoLeft(currentPosition, oldChrNo);
 				}
@@ -456,10 +456,10 @@ namespace Ma.Game.Action.Logic.LodeRunner
 			}
 
 			//melt.
-			missJudgement = _map[(int)currentPosition.X + 1, (int)currentPosition.Y + 1];
+			blockToMelt = _map[(int)currentPosition.X + 1, (int)currentPosition.Y + 1];
 			meltedBlockOn = _map[(int)currentPosition.X + 1, (int)currentPosition.Y];
 			nowBlock = _map[(int)currentPosition.X, (int)currentPosition.Y];
-			if (CanMelt(meltedBlockOn, missJudgement))
+			if (CanMelt(meltedBlockOn, blockToMelt))
 			{
 				//register melting block collection.
 				_isMeltingBlock = true;

@@ -14,7 +14,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
         private static int CHARACTER_WIDTH = 32;
         private static int CHARACTER_HEIGHT = 32;
 
-        private bool _isEscapeingStarted = false;
+        private bool _isEscapingStarted = false;
 
         public RunnerCharacter(int x, int y, IActionAlgorithm algo, Texture2D srcTexture)
             : base(x, y, algo, srcTexture)
@@ -45,8 +45,8 @@ namespace Ma.Game.Action.Logic.LodeRunner
 
         public bool IsEscapingStarted
         {
-            get { return this._isEscapeingStarted; }
-            set { this._isEscapeingStarted = value; }
+            get { return this._isEscapingStarted; }
+            set { this._isEscapingStarted = value; }
         }
 
     }
