@@ -95,7 +95,7 @@ namespace Ma.Game.LR
             if (_isTitleVideoPlayFinished)
             {
                 var keyState = Keyboard.GetState();
-                var state = GamePad.GetState(0);
+                var state = GamePad.GetState(PlayerIndex.One);
 
                 if (keyState.IsKeyDown(Keys.Space) ||
                     state.IsButtonDown(Buttons.Start))

@@ -41,7 +41,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
         public LodeRunnerRobotAlgorithm(BlockMap<Block> stagemap)
         {
             _map = stagemap;
-            _speed = 1.0 / 16;
+            _speed = DEFAULT_RUNNING_SPEED;
         }
 
         private LodeRunnerRobotAlgorithm()
@@ -324,7 +324,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
 
                     for (int ii = 1; ii < this._map.XLength; ii++)
                     {
-                        if ((0 == (int)this._map[(int)currentPosition.X, 0])
+                        if ((Block.Blank == this._map[(int)currentPosition.X, 0])
                         || (Block.Ladder == this._map[(int)currentPosition.X, 0])
                         || (Block.ExtraLadder == this._map[(int)currentPosition.X, 0]))
                         {
@@ -422,7 +422,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
                 {
                     break;
                 }
-                else if ((0 == (int)footBlock) && (Block.Ladder != block) && (Block.Bar != block))
+                else if ((Block.Blank == footBlock) && (Block.Ladder != block) && (Block.Bar != block))
                 {
                     SpritePosition<double> position = new SpritePosition<double>(ii, yy);
                     standingPlaces.Add(position);
@@ -445,7 +445,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
                 {
                     break;
                 }
-                else if ((0 == (int)footBlock) && (Block.Ladder != block) && (Block.Bar != block))
+                else if ((Block.Blank == footBlock) && (Block.Ladder != block) && (Block.Bar != block))
                 {
                     SpritePosition<double> position = new SpritePosition<double>(ii, yy);
                     standingPlaces.Add(position);
@@ -608,7 +608,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
                     // ブロック上書き要求発行
                     this._map.SetBlock(xx, yy, savedBlock);
 
-                    if ((0 == (int)block) && !this.isFalling(currentPosition)) {
+                    if ((Block.Blank == block) && !this.isFalling(currentPosition)) {
 
                         int rndDrop = _random.Next(1, 100);
                         if (rndDrop <= 5) {
@@ -638,7 +638,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
                     // ブロック上書き要求発行
                     this._map.SetBlock(xx, yy, savedBlock);
 
-                    if ((Block.DugBric == blockDown) && (0 == (int)block)) {
+                    if ((Block.DugBric == blockDown) && (Block.Blank == block)) {
                         isDrop = true;
                     }
                 }
