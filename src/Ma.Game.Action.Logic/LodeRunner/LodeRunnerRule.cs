@@ -161,7 +161,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
 
             return true;
 
-        }   // isFalling_2
+        }   // isFalling
 
         /// <summary>
         /// 指定した座標から指定した方向に移動できるか調べます。
@@ -226,7 +226,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
                         return false;
                     }
 
-                    // これ以降は Y 方向调査中処理のため x 座標は Truncate
+                    // これ以降は Y 方向調査中処理のため x 座標は Truncate
                     // 上に行くとき
                     block = _map[(int)Math.Truncate(x), (int)Math.Truncate(y + yAdd)];
                     // マップ調査用にブロック情報を更新しておく
