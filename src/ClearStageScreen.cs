@@ -124,7 +124,7 @@ namespace Ma.Game.LR
             string s;
             if (BONUS_STAGE_NO == _stageNo)
             {
-                s = string.Format("BONUS STAGE");
+                s = "BONUS STAGE";
             }
             else
             {

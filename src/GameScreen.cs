@@ -99,12 +99,12 @@ namespace Ma.Game.LR
         /// <summary>
         /// ロボットリスト
         /// </summary>
-        private List<SpriteCharacter> _robots;
+        private List<RobotCharacter> _robots;
 
         /// <summary>
         /// ランナー（プレイヤー）
         /// </summary>
-        private SpriteCharacter _runner;
+        private RunnerCharacter _runner;
 
         /// <summary>
         /// プレイの状況
@@ -137,7 +137,7 @@ namespace Ma.Game.LR
             gameSpriteBatch = new SpriteBatch(graphicsDeviceService.GraphicsDevice);
 
             // ロボットリストを構築
-            _robots = new List<SpriteCharacter>();
+            _robots = new List<RobotCharacter>();
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace Ma.Game.LR
             bool isEscapeFailed = false;
 
             // エスケープ始まった場面
-            bool isEscapingStarted = ((RunnerCharacter)_runner).IsEscapingStarted;
+            bool isEscapingStarted = _runner.IsEscapingStarted;
 
             if (_isOut)
             {
@@ -350,10 +350,10 @@ namespace Ma.Game.LR
                 _stageMap.SetItem((int)Math.Round(_runner.Position.X), (int)Math.Round(_runner.Position.Y), Block.Blank);   // スピードダウンアイテムを削除
 
 
-            foreach (SpriteCharacter robot in _robots)
+            foreach (RobotCharacter robot in _robots)
             {
                 if(speedDown)
-                    ((RobotCharacter)robot).DownSpeed();
+                    robot.DownSpeed();
 
                 // 追跡するキャラクタをランナーにセットする
                 robot.MoveTo(_runner.Position);
@@ -362,11 +362,11 @@ namespace Ma.Game.LR
                 robot.Move();
 
                 // ロボットがゴールドを持っているか判定する
-                isEscapeFailed |= ((RobotCharacter)robot).HasGold;
+                isEscapeFailed |= robot.HasGold;
             }
 
             // エスケープ可能を判定する
-            Block b = new Block();;
+            Block b;
             for (int y = 0; y < _stageMap.YLength; y++)
             {
                 for (int x = 0; x < _stageMap.XLength; x++)
@@ -409,14 +409,14 @@ namespace Ma.Game.LR
 
                 GameSound.PlaySoundEffect("EscapeStart");
 
-                ((RunnerCharacter)_runner).IsEscapingStarted = true;
+                _runner.IsEscapingStarted = true;
             }
 
             // ランナーの位置にロボットが被っていないか判定する
             bool robotIsIn = false;
             double r = 20.0d / 100.0d;	// ロボットのサイズは 認識の都合で 小さくしておく
             double h = 30.0d / 100.0d;
-            foreach (SpriteCharacter robot in _robots)
+            foreach (RobotCharacter robot in _robots)
             {
                 robotIsIn |= (_runner.Position.X + r < robot.Position.X + 1 - r) && (robot.Position.X + r < _runner.Position.X + 1 - r)
                              && (_runner.Position.Y + r < robot.Position.Y + 1 - r) && (robot.Position.Y + h < _runner.Position.Y + 1 - r);
@@ -442,7 +442,7 @@ namespace Ma.Game.LR
             }
 
             // ゴールしたら次ステージなのでフラグを立てておく
-            if (runnerY < 0 && ((RunnerCharacter)_runner).IsEscapingStarted)
+            if (runnerY < 0 && _runner.IsEscapingStarted)
             {
                 Status = PlayStatus.Clear;
             }
@@ -470,29 +470,29 @@ namespace Ma.Game.LR
 
             Rectangle viewportRect = gameSpriteBatch.GraphicsDevice.PresentationParameters.Bounds;
 
-            if (viewportRect.Width < (int)(_stageMap.XLength * 32 * 1.0d))
+            if (viewportRect.Width < _stageMap.XLength * 32)
             {
-                screenXSize = (int)(_runner.Position.X * 32 * 1.0d - _origin.X * 1.0d);
+                screenXSize = (int)(_runner.Position.X * 32 - _origin.X);
                 if (screenXSize < 160)
                 {
                     _origin.X = Math.Max((float)(((_runner.Position.X) - 5.0d) * 32), 0.0f);
                 }
                 else if ((viewportRect.Width - 192) < screenXSize)
                 {
-                    _origin.X = Math.Min((float)(((_runner.Position.X) + 5.0d + 1.0d) * 32.0d - viewportRect.Width / 1.0d), (float)(_stageMap.XLength * 32 - viewportRect.Width / 1.0d));
+                    _origin.X = Math.Min((float)(((_runner.Position.X) + 5.0d + 1.0d) * 32.0d - viewportRect.Width), (float)(_stageMap.XLength * 32 - viewportRect.Width));
                 }
             }
 
-            if (viewportRect.Height < (int)(_stageMap.YLength * 32 * 1.0d))
+            if (viewportRect.Height < _stageMap.YLength * 32)
             {
-                screenYSize = (int)(_runner.Position.Y * 32 * 1.0d - _origin.Y * 1.0d);
+                screenYSize = (int)(_runner.Position.Y * 32 - _origin.Y);
                 if (screenYSize < 160)
                 {
                     _origin.Y = Math.Max((float)(((_runner.Position.Y) - 5.0d) * 32), 0);
                 }
                 else if ((viewportRect.Height - 192) < screenYSize)
                 {
-                    _origin.Y = Math.Min((float)(((_runner.Position.Y) + 5.0d + 1.0d) * 32 - viewportRect.Height / 1.0d), (float)(_stageMap.YLength * 32 - viewportRect.Height / 1.0d));
+                    _origin.Y = Math.Min((float)(((_runner.Position.Y) + 5.0d + 1.0d) * 32 - viewportRect.Height), (float)(_stageMap.YLength * 32 - viewportRect.Height));
                 }
             }
 
@@ -548,14 +548,14 @@ namespace Ma.Game.LR
                             _stageMap[x, y] = Block.Robot;
                         }
 
-                        rect.X = (int)(x * 32 * 1.0d);
-                        rect.Y = (int)(y * 32 * 1.0d);
+                        rect.X = x * 32;
+                        rect.Y = y * 32;
                         
                         gameSpriteBatch.Draw(_blocksTexture, rect, bRecs[(int)b], Color.White, 0, _origin, SpriteEffects.None, 0);
 
                         item = _stageMap.GetItem(x, y);
                         
-                        itemNo = (int)(item - 1000);
+                        itemNo = item - Block.AllBricDigger;
                         if (0 <= itemNo)
                         gameSpriteBatch.Draw(_itemsTexture, rect, itemRecs[itemNo], Color.White, 0, _origin, SpriteEffects.None, 0);
                     }
@@ -572,14 +572,14 @@ namespace Ma.Game.LR
             // ブロック溶解アニメーション
             {
 
-                foreach (MeltingBlockInfo info in ((RunnerCharacter)_runner).GetMeltingBlocks())
+                foreach (MeltingBlockInfo info in _runner.GetMeltingBlocks())
                 {
                     if (info.MeltingCounter < 1.0)
                     {
                         frameRect.X = (int)(info.MeltingCounter * 16) * 32;
 
-                        rect.X = (int)(info.X * 32 * 1.0d);
-                        rect.Y = (int)(info.Y * 32 * 1.0d);
+                        rect.X = info.X * 32;
+                        rect.Y = info.Y * 32;
 
                         gameSpriteBatch.Draw(_blockMeltingTexture, rect, frameRect, Color.White, 0, _origin, SpriteEffects.None, 0);
                     }
@@ -594,13 +594,13 @@ namespace Ma.Game.LR
 
                 // 開始過渡時間相当
                 double TRANSIENT = 0.8;	// 0 ～ 1.0 の少数
-                foreach (SpriteCharacter robot in _robots)
+                foreach (RobotCharacter robot in _robots)
                 {
 
-                    rect.X = (int)(robot.Position.X * 32 * 1.0d);
-                    rect.Y = (int)(robot.Position.Y * 32 * 1.0d);
+                    rect.X = (int)(robot.Position.X * 32);
+                    rect.Y = (int)(robot.Position.Y * 32);
                     
-                    robotEscCounter = ((RobotCharacter)robot).GetEscapingCounter();
+                    robotEscCounter = robot.GetEscapingCounter();
 
                     if (TRANSIENT < robotEscCounter && robotEscCounter < 1)
                     {
@@ -627,8 +627,8 @@ namespace Ma.Game.LR
                 }
 
                 // ランナー画像生成
-                rect.X = (int)(_runner.Position.X * 32 * 1.0d);
-                rect.Y = (int)(_runner.Position.Y * 32 * 1.0d);
+                rect.X = (int)(_runner.Position.X * 32);
+                rect.Y = (int)(_runner.Position.Y * 32);
 
                 gameSpriteBatch.Draw(_runner.Texture, rect, _runner.Rect, Color.White, 0, _origin, SpriteEffects.None, 0);
 
@@ -639,14 +639,14 @@ namespace Ma.Game.LR
 				// 復元過渡開始相当
 				const double RESTORING_TRANSIENT_START = 0.7;	// 0 ～ 1.0 の少数
 
-                foreach (MeltingBlockInfo info in ((RunnerCharacter)_runner).GetMeltingBlocks())
+                foreach (MeltingBlockInfo info in _runner.GetMeltingBlocks())
                 {
                     if (RESTORING_TRANSIENT_START < info.RestoringCounter)
                     {
                         frameRect.X = (int)((info.RestoringCounter - RESTORING_TRANSIENT_START) * (1.0/(1.0 - RESTORING_TRANSIENT_START)) * 16) * 32;
 
-                        rect.X = (int)(info.X * 32 * 1.0d);
-                        rect.Y = (int)(info.Y * 32 * 1.0d);
+                        rect.X = info.X * 32;
+                        rect.Y = info.Y * 32;
 
                         gameSpriteBatch.Draw(_blockRestoringTexture, rect, frameRect, Color.White, 0, _origin, SpriteEffects.None, 0);
                     }

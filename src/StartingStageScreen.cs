@@ -239,7 +239,7 @@ namespace Ma.Game.LR {
             }
             else
             {
-                startText = String.Format("BONUS STAGE");
+                startText = "BONUS STAGE";
                 textSize = font.MeasureString(startText);
                 // 黒は背景としてテキスト一字下右に1ドットずらす
                 gameSpriteBatch.DrawString(font, startText, new Vector2((bounds.Width - textSize.X) / 2 + 1, bounds.Height / 2f + 1), Color.Black);

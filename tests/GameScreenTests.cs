@@ -64,7 +64,7 @@ namespace Ma.Game.LR.Tests
                 Hold(Keys.Up, 100);
             }
 
-            var robot = (RobotCharacter)GameFixture.Field<List<SpriteCharacter>>(_game.Screen, "_robots")[0];
+            var robot = GameFixture.Field<List<RobotCharacter>>(_game.Screen, "_robots")[0];
             Assert.True(robot.HasGold);
             Assert.Equal(GameScreen.PlayStatus.Playing, Status);
             Assert.Equal(1.0, GameFixture.Field<SpriteCharacter>(_game.Screen, "_runner").Position.Y);

@@ -26,7 +26,7 @@ namespace Ma.Game.LR.Tests
 
         private SpriteCharacter Runner => GameFixture.Field<SpriteCharacter>(_game.Screen, "_runner");
 
-        private List<SpriteCharacter> Robots => GameFixture.Field<List<SpriteCharacter>>(_game.Screen, "_robots");
+        private List<RobotCharacter> Robots => GameFixture.Field<List<RobotCharacter>>(_game.Screen, "_robots");
 
         [Fact]
         public void ShippedStageLoadsBlocksItemsRunnerAndRobots()
