@@ -351,7 +351,7 @@ namespace Ma.Game.Action.Logic.LodeRunner
 
         protected bool isStandingOnSameRoad(SpritePosition<double> currentPosition)
         {
-            int index1, index2;
+            int fromX, toX;
             int currentLineY = (int)Math.Round(currentPosition.Y);
             // 目標が行の途中にいる場合、
             // 同じラインにいてもそのラインにいないと判断する。
@@ -367,17 +367,17 @@ namespace Ma.Game.Action.Logic.LodeRunner
 
             if (this._destination.X < currentPosition.X)
             {
-                index1 = (int)Math.Ceiling(this._destination.X);
-                index2 = (int)Math.Floor(currentPosition.X);
+                fromX = (int)Math.Ceiling(this._destination.X);
+                toX = (int)Math.Floor(currentPosition.X);
             }
             else
             {
-                index1 = (int)Math.Ceiling(currentPosition.X);
-                index2 = (int)Math.Floor(this._destination.X);
+                fromX = (int)Math.Ceiling(currentPosition.X);
+                toX = (int)Math.Floor(this._destination.X);
             }
 
             bool isFootBlockBlank = true;
-            for (int xx = index1; xx <= index2; xx++)
+            for (int xx = fromX; xx <= toX; xx++)
             {
                 Block footBlock = this._map[xx, currentLineY + 1];
 
